@@ -32,7 +32,7 @@ namespace JALRATO.Helper.Extension
         /// </summary>
         /// <param name="plainText"></param>
         /// <returns></returns>
-        public static string Base64Encode(string plainText)
+        public static string Base64Encode(this string plainText)
         {
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(plainText));
         }

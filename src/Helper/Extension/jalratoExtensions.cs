@@ -54,6 +54,21 @@ namespace JALRATO.Helper.Extension
             return result;
         }
 
+        /// <summary>
+        /// The last segment of a path or blob address, split on "/" and "\".
+        /// </summary>
+        public static string FileName(this string pPath)
+        {
+            return pPath.TreeLeaf();
+        }
+        /// <summary>
+        /// The extension of the file name, without its dot: "a/b.pdf" gives "pdf".
+        /// </summary>
+        public static string GetFileExtension(this string pPath)
+        {
+            return Path.GetExtension(pPath.FileName()).TrimStart('.');
+        }
+
         public static string Root(this string nodeCode)
         {
             if (String.IsNullOrEmpty(nodeCode)) return string.Empty;
@@ -381,10 +396,8 @@ namespace JALRATO.Helper.Extension
                     }
                     if (!aPara.Contains("="))
                     {
-                        // The existence check uses the untrimmed text, but the key added is
-                        // trimmed. Two segments that trim to the same key therefore make Add
-                        // throw.
-                        if (!result.ContainsKey(aPara))
+                        // Segments that trim to the same key keep the first one.
+                        if (!result.ContainsKey(aPara.Trim()))
                             result.Add(aPara.Trim(), string.Empty);
                     }
                     else
@@ -415,7 +428,7 @@ namespace JALRATO.Helper.Extension
                     }
                     if (!aPara.Contains("="))
                     {
-                        if (!result.ContainsKey(aPara))
+                        if (!result.ContainsKey(aPara.Trim()))
                             result.Add(aPara.Trim(), string.Empty);
                     }
                     else
@@ -456,14 +469,12 @@ namespace JALRATO.Helper.Extension
             foreach (Match m in Regex.Matches(Original, sRegEx))
             {
                 string aKey = Regex.Replace(m.Value, sTagRegEx, string.Empty);
-                // Without a dictionary the first placeholder's Replace changes every occurrence of
-                // that placeholder, then the method returns. Later placeholders stay untouched.
+                // Without a dictionary every placeholder is treated as not found.
                 if (NoDic)
                 {
                     if (NotFoundVariable == "-") Original = Original.Replace(m.Value, string.Empty);
                     else if (!String.IsNullOrEmpty(NotFoundVariable))
                         Original = Original.Replace(m.Value, NotFoundVariable);
-                    return Original;
                 }
                 else if (!NoDic && DecorationDic.ContainsKey(aKey))
                     Original = Original.Replace(m.Value, DecorationDic[aKey].ToString());
@@ -506,7 +517,6 @@ namespace JALRATO.Helper.Extension
                     if (NotFoundVariable == "-") Original = Original.Replace(m.Value, string.Empty);
                     else if (!String.IsNullOrEmpty(NotFoundVariable))
                         Original = Original.Replace(m.Value, NotFoundVariable);
-                    return Original;
                 }
                 else if (DecorationDic.TryGetValue(aKey, out aVal))
                 {
@@ -1069,9 +1079,8 @@ namespace JALRATO.Helper.Extension
                 foreach (var itm in pOriginalDic)
                     if (itm.Key.StartsWith(TableName + ".", StringComparison.OrdinalIgnoreCase))
                     {
-                        // TableName is inserted into the pattern unescaped, so regex characters in
-                        // it change what gets stripped.
-                        string fieldName = Regex.Replace(itm.Key, String.Format("^{0}\\.", TableName), string.Empty, RegexOptions.IgnoreCase);
+                        // TableName is escaped, so "[sheet]" is stripped as it is written.
+                        string fieldName = Regex.Replace(itm.Key, String.Format("^{0}\\.", Regex.Escape(TableName)), string.Empty, RegexOptions.IgnoreCase);
                         string val = itm.Value.InsideBoxBracket() ? itm.Value.RemoveBoxBracket() : itm.Value;
                         if (!theFilterDictionary.ContainsKey(fieldName))
                             theFilterDictionary.Add(fieldName, val);
