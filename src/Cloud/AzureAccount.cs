@@ -64,10 +64,15 @@ namespace JALRATO.Cloud
         }
 
         /// <summary>
-        /// The public endpoint suffix. The true passed to CloudStorageAccount selects HTTPS
-        /// endpoints.
+        /// The public endpoint suffix, used when the settings name no EndPointDomain. The true
+        /// passed to CloudStorageAccount selects HTTPS endpoints.
         /// </summary>
         const string _defaultEndPointDomain = "core.windows.net";
+
+        internal static string EndPointDomain
+        {
+            get { return CopyToAzure.Settings.GetSettings().GetEndPointDomain() ?? _defaultEndPointDomain; }
+        }
 
         private static CloudStorageAccount _lavaStorageAccount;
         private static CloudStorageAccount _sysAccount;
@@ -85,7 +90,7 @@ namespace JALRATO.Cloud
         {
             if (_lavaStorageAccount == null) {
                 BuiltInAccountInfo lavaAccountInfo = await BuiltInAccountInfo.GetLavaAccountAsync();
-                string endpointDomain = _defaultEndPointDomain;
+                string endpointDomain = EndPointDomain;
                 StorageCredentials cred = new StorageCredentials(lavaAccountInfo.Name, lavaAccountInfo.Key);
 
                 _lavaStorageAccount = new CloudStorageAccount(cred, endpointDomain, true);
@@ -98,7 +103,7 @@ namespace JALRATO.Cloud
         {
             if (_sysAccount == null) {
                 BuiltInAccountInfo SysAccountInfo = await BuiltInAccountInfo.GetSysAccountAsync();
-                string endpointDomain = _defaultEndPointDomain;
+                string endpointDomain = EndPointDomain;
                 StorageCredentials cred = new StorageCredentials(SysAccountInfo.Name, SysAccountInfo.Key);
 
                 _sysAccount = new CloudStorageAccount(cred, endpointDomain, true);
@@ -111,7 +116,7 @@ namespace JALRATO.Cloud
         {
             if (_doclink == null) {
                 BuiltInAccountInfo acctcreds = await BuiltInAccountInfo.ClientDocAccountAsync();
-                    string endpointDomain = _defaultEndPointDomain;
+                    string endpointDomain = EndPointDomain;
                     StorageCredentials cred = new StorageCredentials(acctcreds.Name, acctcreds.Key);
 
                     _doclink = new CloudStorageAccount(cred, endpointDomain, true);
@@ -124,7 +129,7 @@ namespace JALRATO.Cloud
         {
             if (_jalratoStorageAccount == null) {
                 BuiltInAccountInfo acct = await BuiltInAccountInfo.GetJALRATOAccountAsync();
-                string endpointDomain = _defaultEndPointDomain;
+                string endpointDomain = EndPointDomain;
                 StorageCredentials cred = new StorageCredentials(acct.Name, acct.Key);
 
                 _jalratoStorageAccount = new CloudStorageAccount(cred, endpointDomain, true);

@@ -59,7 +59,7 @@ namespace JALRATO.Cloud.Blob
                 foreach (string s in arr)
                 {
                     i++;
-                    if (s.IndexOf("blob.core.windows.net", StringComparison.OrdinalIgnoreCase) >= 0)
+                    if (s.IndexOf("blob." + AzureAccount.EndPointDomain, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         // i now counts up to and including the host segment, so arr[i] is the
                         // segment after the host.
@@ -500,9 +500,8 @@ namespace JALRATO.Cloud.Blob
                 {
                     if (x.LastModified.HasValue)
                     {
-                        // Formats only the date part, so the time portion always reads "000000",
-                        // e.g. "20240131_000000".
-                        return string.Format("{0:yyyyMMdd_HHmmss}", x.LastModified.Value.Date);
+                        // Date and time of the last change, e.g. "20240131_142501".
+                        return string.Format("{0:yyyyMMdd_HHmmss}", x.LastModified.Value);
                     }
                 }
             }
@@ -552,9 +551,8 @@ namespace JALRATO.Cloud.Blob
                 var Container = await GetContainerAsync(pContainer);
                 return (await UploadBlockBlobAsync(pFileName, Container, pBlockBlobName));
             }
-            // An empty string is not a valid absolute URI, so this Uri constructor throws instead
-            // of returning an empty value.
-            return new Uri("");
+            // A missing file gives null, as in CopyBlockBlobAsync.
+            return null;
         }
 
         internal async Task<Uri> UploadBlockBlobAsync(string pFileName, CloudBlobContainer pContainer, string pBlockBlobName = "")
@@ -584,7 +582,7 @@ namespace JALRATO.Cloud.Blob
 
                 return (Blob.Uri);
             }
-            return new Uri("");
+            return null;
         }
 
 
@@ -688,7 +686,7 @@ namespace JALRATO.Cloud.Blob
             foreach (string s in arr)
             {
                 i++;
-                if (s.IndexOf("blob.core.windows.net", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (s.IndexOf("blob." + AzureAccount.EndPointDomain, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     storAcc = s.Root();
                     break;
