@@ -55,11 +55,12 @@ namespace JALRATO.Cloud.Blob
                 string storAcc = string.Empty;
                 int i=0;
                 var arr = pOriginalUrl.Split(new char[] { '/', '\\' });
+                string blobHost = "blob." + AzureAccount.EndPointDomain;
 
                 foreach (string s in arr)
                 {
                     i++;
-                    if (s.IndexOf("blob." + AzureAccount.EndPointDomain, StringComparison.OrdinalIgnoreCase) >= 0)
+                    if (s.IndexOf(blobHost, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         // i now counts up to and including the host segment, so arr[i] is the
                         // segment after the host.
@@ -682,11 +683,12 @@ namespace JALRATO.Cloud.Blob
             string container=string.Empty;
             int i=0;
             var arr = pOriginalUrl.Split(new char[] { '/', '\\' });
+            string blobHost = "blob." + AzureAccount.EndPointDomain;
 
             foreach (string s in arr)
             {
                 i++;
-                if (s.IndexOf("blob." + AzureAccount.EndPointDomain, StringComparison.OrdinalIgnoreCase) >= 0)
+                if (s.IndexOf(blobHost, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     storAcc = s.Root();
                     break;
