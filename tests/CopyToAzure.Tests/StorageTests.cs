@@ -23,7 +23,6 @@ namespace CopyToAzure.Tests
 
         public StorageTests()
         {
-            TestSettings.Write(TestSettings.NewFolder(), "backup");
             _file = Path.Combine(TestSettings.NewFolder(), "a.txt");
             File.WriteAllText(_file, "alpha");
         }
@@ -87,6 +86,21 @@ namespace CopyToAzure.Tests
             Storage.GetStorageOf("https://example.org/reports/a.txt", out container);
             Assert.Equal(string.Empty, container);
             Assert.Null(Storage.GetStorageOf(string.Empty, out container));
+        }
+
+        [Fact]
+        public void GetStorageOf_MatchesThePublicDomainWhenNoneIsSet()
+        {
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "settings.json"), "{}");
+            try
+            {
+                Storage.GetStorageOf("https://doclinks.blob.core.windows.net/reports/a.txt", out string container);
+                Assert.Equal("reports", container);
+            }
+            finally
+            {
+                TestSettings.Write(TestSettings.NewFolder(), "backup");
+            }
         }
 
         [Fact]
