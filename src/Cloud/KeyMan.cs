@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using JALRATO.API;
@@ -11,7 +12,7 @@ namespace JALRATO.Cloud
     {
         public static string AppId = "";
 
-        static Dictionary<string, string> CachedDic = new Dictionary<string, string>();
+        static ConcurrentDictionary<string, string> CachedDic = new ConcurrentDictionary<string, string>();
 
         /// <summary>
         /// A cached non-empty value is returned without a call. Otherwise KeyService is queried

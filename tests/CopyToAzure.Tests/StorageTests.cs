@@ -198,6 +198,7 @@ namespace CopyToAzure.Tests
                 Assert.NotEqual(HttpStatusCode.OK, (await http.GetAsync(address)).StatusCode);
             }
             Assert.Equal(Address("missing.txt"), await Storage.GetBlobUrlLinkWithSAS(Address("missing.txt")));
+            Assert.Equal("https://example.org/reports/a.txt", await Storage.GetBlobUrlLinkWithSAS("https://example.org/reports/a.txt"));
         }
     }
 }

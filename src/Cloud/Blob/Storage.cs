@@ -647,8 +647,8 @@ namespace JALRATO.Cloud.Blob
                     CloudBlob Target = ToContainer.GetBlobReference(pFromUrl);
                     await Target.StartCopyAsync(Source.Uri);
                     // StartCopyAsync only starts the copy; a copy still pending at this point
-                    // returns null even though it may finish later.
-                    if (Target.CopyState.Status == CopyStatus.Success)
+                    // returns the target address too, as it finishes later.
+                    if (Target.CopyState.Status == CopyStatus.Success || Target.CopyState.Status == CopyStatus.Pending)
                     {
                         return (Target.Uri);
                     }
@@ -699,6 +699,7 @@ namespace JALRATO.Cloud.Blob
             {
                 container =arr[i];
             }
+            if (string.IsNullOrEmpty(container)) return pOriginalUrl;
 
             Storage Stor = new Storage(storAcc); // return with Blob Storage
             CloudBlobContainer Container = await Stor.GetContainerAsync(container);

@@ -24,15 +24,16 @@ namespace JALRATO.Cloud.Table
         }
 
         /// <summary>
-        /// The table reference is created, and the table ensured to exist, only on the first call.
+        /// The table reference is created, and the table ensured to exist, until a call has done so.
         /// Later calls reuse it.
         /// </summary>
         async Task<CloudTable> GetCloudTableAsync()
         {
             if (_table == null) {
                 CloudTableClient tableClient = _account.CreateCloudTableClient();
-                _table = tableClient.GetTableReference(_tableName);
-                await _table.CreateIfNotExistsAsync();
+                CloudTable table = tableClient.GetTableReference(_tableName);
+                await table.CreateIfNotExistsAsync();
+                _table = table;
             }
 
             return _table;
