@@ -64,6 +64,7 @@ namespace CopyToAzure.Tests
             var objects = new Dictionary<string, object> { { "a", 1 } };
             Assert.Equal("1 ?", "[a] [b]".DecorateWithDictionary(objects, false, "?"));
             Assert.Equal("1 [b]", "{a} [b]".DecorateWithDictionary(objects, true));
+            Assert.Equal("x  y", "x [n] y".DecorateWithDictionary(new Dictionary<string, object> { { "n", null } }));
             var texts = new Dictionary<string, string> { { "a", "" } };
             Assert.Equal("! [b]", "[a] [b]".DecorateWithDictionary(texts, false, "", true));
             Assert.Equal(DateTime.Today.ToString("yyyy0MM"), "[$CM]".DecorateWithDictionary(texts));
@@ -107,6 +108,7 @@ namespace CopyToAzure.Tests
             Assert.Equal("a=1", texts.ToParametersString(true));
             var objects = new Dictionary<string, object> { { "a", 1 }, { "b", 0 }, { "c", DBNull.Value }, { "d", "" } };
             Assert.Equal("a=1", objects.ToParametersString(true));
+            Assert.Equal("a=1&b=", new Dictionary<string, object> { { "a", 1 }, { "b", null } }.ToParametersString());
             Assert.Equal("a=1", new Dictionary<string, string>().Merge(objects, true).ToParametersString(true));
         }
 

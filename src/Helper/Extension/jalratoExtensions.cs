@@ -171,9 +171,9 @@ namespace JALRATO.Helper.Extension
         public static Boolean HavingRoundBracket(this string original)
         {
             if (String.IsNullOrEmpty(original)) return false;
-            // True when a "(" is followed by at least two characters, none of them ")", ",",
-            // whitespace or "(" itself, and then a ")".
-            var m = Regex.Match(original, @"(?=\()[^\),\s)]{2,}\)");
+            // True when a "(" is followed by at least two characters, none of them ")", "," or
+            // whitespace, and then a ")".
+            var m = Regex.Match(original, @"(?<=\()[^\),\s)]{2,}\)");
             return m.Success;
         }
         /// <summary>
@@ -477,7 +477,7 @@ namespace JALRATO.Helper.Extension
                         Original = Original.Replace(m.Value, NotFoundVariable);
                 }
                 else if (!NoDic && DecorationDic.ContainsKey(aKey))
-                    Original = Original.Replace(m.Value, DecorationDic[aKey].ToString());
+                    Original = Original.Replace(m.Value, DecorationDic[aKey].DNz(string.Empty));
                 else if (NotFoundVariable == "-") Original = Original.Replace(m.Value, string.Empty);
                 else if (!String.IsNullOrEmpty(NotFoundVariable))
                     Original = Original.Replace(m.Value, NotFoundVariable);
@@ -946,7 +946,7 @@ namespace JALRATO.Helper.Extension
                 arrParameters = theDic.Where(itm => itm.Value.DNz("0") != "0")
                 .Select(itm => String.Format("{0}={1}", itm.Key, itm.Value.ToString())).ToArray();
             else
-                arrParameters = theDic.Select(itm => String.Format("{0}={1}", itm.Key, itm.Value.ToString())).ToArray();
+                arrParameters = theDic.Select(itm => String.Format("{0}={1}", itm.Key, itm.Value.DNz(string.Empty))).ToArray();
             retVal = string.Join("&", arrParameters);
             // A dictionary holding only an empty key and an empty value would produce "=", which
             // counts as no parameters.
@@ -1045,7 +1045,7 @@ namespace JALRATO.Helper.Extension
                     // Key matching is case-insensitive through MatchesRegExp's default. The "f_"
                     // prefix is removed from the key that is stored.
                     if (itm.Key.MatchesRegExp(@"^f_"))
-                        theFilterDictionary.Add(Regex.Replace(itm.Key, @"^f_", string.Empty), itm.Value);
+                        theFilterDictionary.Add(Regex.Replace(itm.Key, @"^f_", string.Empty, RegexOptions.IgnoreCase), itm.Value);
                 }
             }
             return theFilterDictionary;
