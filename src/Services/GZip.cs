@@ -113,22 +113,23 @@ namespace JALRATO.Services
             try
             {
                 using (MemoryStream stream = new MemoryStream(data))
+                using (GZipStream stream2 = new GZipStream(stream, CompressionMode.Decompress))
                 {
-                    GZipStream stream2 = new GZipStream(stream, CompressionMode.Decompress);
                     return Stream2ByteArray(stream2, data.Length);
                 }
             }
             catch (Exception)
             {
-                return null;
+                // Bad GZip data goes on to the caller, which shows the error.
+                throw;
             }
         }
 
         /// <summary>
         /// Reads until Read returns 0, growing the buffer by dataBlock + 1 on each pass, then trims
         /// it to the bytes read. With dataBlock 100 the buffer is 101 bytes, then 201 holding the
-        /// first 101, and so on. A dataBlock of 0 gives an empty array, and any exception gives
-        /// null.
+        /// first 101, and so on. A dataBlock of 0 gives an empty array, and an exception, such as
+        /// one for bad GZip data, goes on to the caller.
         /// </summary>
         public static byte[] Stream2ByteArray(Stream stream, int dataBlock)
         {
@@ -152,7 +153,7 @@ namespace JALRATO.Services
             }
             catch (Exception)
             {
-                return null;
+                throw;
             }
         }
 
