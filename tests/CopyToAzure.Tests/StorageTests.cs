@@ -199,6 +199,8 @@ namespace CopyToAzure.Tests
             }
             Assert.Equal(Address("missing.txt"), await Storage.GetBlobUrlLinkWithSAS(Address("missing.txt")));
             Assert.Equal("https://example.org/reports/a.txt", await Storage.GetBlobUrlLinkWithSAS("https://example.org/reports/a.txt"));
+            string plus = (await _storage.UploadBlockBlobAsync(_file, _container, "c++.txt")).AbsoluteUri;
+            Assert.StartsWith(plus + "?", await Storage.GetBlobUrlLinkWithSAS(plus));
         }
     }
 }

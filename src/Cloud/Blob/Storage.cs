@@ -708,7 +708,7 @@ namespace JALRATO.Cloud.Blob
                 string theUrl = RemoveRootUrl(pOriginalUrl, Container);
                 // Blob names are looked up decoded, so "%20" in the address matches a blob name
                 // with a space.
-                theUrl = WebUtility.UrlDecode(theUrl);
+                theUrl = Uri.UnescapeDataString(theUrl);
                 CloudBlockBlob Source = Container.GetBlockBlobReference(theUrl);
                 if (await Source.ExistsAsync())
                 {
