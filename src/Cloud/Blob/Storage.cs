@@ -647,7 +647,7 @@ namespace JALRATO.Cloud.Blob
                     CloudBlob Target = ToContainer.GetBlobReference(pFromUrl);
                     await Target.StartCopyAsync(Source.Uri);
                     // StartCopyAsync only starts the copy; a copy still pending at this point
-                    // returns the target address too, as it finishes later.
+                    // also returns the target address, since it finishes later.
                     if (Target.CopyState.Status == CopyStatus.Success || Target.CopyState.Status == CopyStatus.Pending)
                     {
                         return (Target.Uri);

@@ -24,8 +24,8 @@ namespace JALRATO.Cloud.Table
         }
 
         /// <summary>
-        /// The table reference is created, and the table ensured to exist, until a call has done so.
-        /// Later calls reuse it.
+        /// The table reference is kept only once the table is ensured to exist, so a call that
+        /// fails there leaves the next call to try again. Later calls reuse it.
         /// </summary>
         async Task<CloudTable> GetCloudTableAsync()
         {
