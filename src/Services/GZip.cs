@@ -21,9 +21,7 @@ namespace JALRATO.Services
             // Null or empty text gives an empty string, not compressed output; DeCompress maps
             // empty back to empty.
             if (string.IsNullOrEmpty(SourceString)) return string.Empty;
-            byte[] data3 = Encoding.UTF8.GetBytes(SourceString);
-            byte[] data4 = GZipCompress(data3);
-            return Convert.ToBase64String(data4);
+            return Convert.ToBase64String(GZipCompress(Encoding.UTF8.GetBytes(SourceString)));
         }
 
         public static string Compress(byte[] bytes)
@@ -61,23 +59,21 @@ namespace JALRATO.Services
 
         public static byte[] DeCompress2Bytes(string Base64String)
         {
-            byte[] Data = null;
             // Null or empty input, and text without the prefix, give null rather than an empty
             // array.
-            if (string.IsNullOrEmpty(Base64String)) return Data;
+            if (string.IsNullOrEmpty(Base64String)) return null;
             try
             {
                 if (Base64String.IsCompressedString())
                 {
-                    byte[] newData = GZipDecompress(Convert.FromBase64String(Base64String.Trim()));
-                    return newData;
+                    return GZipDecompress(Convert.FromBase64String(Base64String.Trim()));
                 }
             }
             catch (Exception e)
             {
                 AlertService.ShowError(e);
             }
-            return Data;
+            return null;
         }
 
         internal static byte[] GZipCompress(byte[] data)
@@ -86,14 +82,14 @@ namespace JALRATO.Services
             {
                 using (MemoryStream stream = new MemoryStream())
                 {
-                    using (GZipStream stream2 = new GZipStream(stream, CompressionMode.Compress, true))
+                    using (GZipStream zipStream = new GZipStream(stream, CompressionMode.Compress, true))
                     {
-                        stream2.Write(data, 0, data.Length);
+                        zipStream.Write(data, 0, data.Length);
                         // Closing writes the remaining compressed data and the GZip footer. The
                         // leaveOpen flag keeps the MemoryStream usable for the read below.
-                        stream2.Close();
+                        zipStream.Close();
                         stream.Position = 0L;
-                        byte[] buffer = new byte[(stream.Length - 1L) + 1L];
+                        byte[] buffer = new byte[stream.Length];
                         // A MemoryStream returns all remaining bytes in one Read, so a single call
                         // fills the buffer.
                         stream.Read(buffer, 0, (int)stream.Length);
@@ -110,18 +106,11 @@ namespace JALRATO.Services
 
         private static byte[] GZipDecompress(byte[] data)
         {
-            try
+            // Bad GZip data goes on to the caller, which shows the error.
+            using (MemoryStream stream = new MemoryStream(data))
+            using (GZipStream zipStream = new GZipStream(stream, CompressionMode.Decompress))
             {
-                using (MemoryStream stream = new MemoryStream(data))
-                using (GZipStream stream2 = new GZipStream(stream, CompressionMode.Decompress))
-                {
-                    return Stream2ByteArray(stream2, data.Length);
-                }
-            }
-            catch (Exception)
-            {
-                // Bad GZip data goes on to the caller, which shows the error.
-                throw;
+                return Stream2ByteArray(zipStream, data.Length);
             }
         }
 
@@ -135,26 +124,19 @@ namespace JALRATO.Services
         {
             byte[] Bytes = null;
             int Pos = 0;
-            try
+            while (true)
             {
-                while (true)
-                {
-                    byte[] Temp = Bytes;
-                    Bytes = new byte[(Pos + dataBlock) + 1];
-                    if (Temp != null) Array.Copy(Temp, Bytes, Math.Min(Pos + dataBlock + 1, Temp.Length));
-                    int c = stream.Read(Bytes, Pos, dataBlock);
-                    if (c == 0) break;
-                    Pos += c;
-                }
-                byte[] T = Bytes;
-                Bytes = new byte[(Pos - 1) + 1];
-                if (T != null) Array.Copy(T, Bytes, Math.Min((Pos - 1) + 1, T.Length));
-                return Bytes;
+                byte[] previous = Bytes;
+                Bytes = new byte[Pos + dataBlock + 1];
+                if (previous != null) Array.Copy(previous, Bytes, Math.Min(Pos + dataBlock + 1, previous.Length));
+                int read = stream.Read(Bytes, Pos, dataBlock);
+                if (read == 0) break;
+                Pos += read;
             }
-            catch (Exception)
-            {
-                throw;
-            }
+            byte[] filled = Bytes;
+            Bytes = new byte[Pos];
+            if (filled != null) Array.Copy(filled, Bytes, Math.Min(Pos, filled.Length));
+            return Bytes;
         }
 
         public static string Stream2String(Stream stream)
