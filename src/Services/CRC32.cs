@@ -21,21 +21,21 @@ namespace JALRATO.Services
             uint poly = 0xedb88320;
             table = new uint[256];
             uint temp = 0;
-            for (uint i = 0; i <= table.Length - 1; i++)
+            for (uint i = 0; i < table.Length; i++)
             {
                 temp = i;
-                for (int j = 8; j >= 1; j += -1)
+                for (int j = 8; j >= 1; j--)
                 {
                     if ((temp & 1) == 1u)
                     {
-                        temp = Convert.ToUInt32((temp >> 1) ^ poly);
+                        temp = (temp >> 1) ^ poly;
                     }
                     else
                     {
                         temp >>= 1;
                     }
                 }
-                table[(int)i] = temp;
+                table[i] = temp;
             }
         }
 
@@ -50,11 +50,11 @@ namespace JALRATO.Services
             // Starting at all ones and inverting at the end gives the standard CRC-32: "123456789"
             // yields 0xCBF43926, and an empty array yields 0.
             uint crc = 0xFFFFFFFF;
-            for (int i = 0; i <= bytes.Length - 1; i++)
+            for (int i = 0; i < bytes.Length; i++)
             {
                 // Masking to the low byte keeps the value within 0 to 255, so ToByte cannot throw.
-                byte index = Convert.ToByte(((crc) & 0xFF) ^ bytes[i]);
-                crc = Convert.ToUInt32((crc >> 8) ^ table[index]);
+                byte index = Convert.ToByte((crc & 0xFF) ^ bytes[i]);
+                crc = (crc >> 8) ^ table[index];
             }
             return ~crc;
         }
