@@ -13,7 +13,6 @@ using System.Xml.Linq;
 namespace JALRATO.Cloud.Blob
 {
     using Services;
-    using System.Net;
 
     /// <summary>
     /// Wraps one storage account, chosen by name, and caches the resolved account after the first
@@ -134,7 +133,7 @@ namespace JALRATO.Cloud.Blob
             string rowKey = pCloudUrl.Base64Encode();
             // The row key is the Base64 of the cloud address, so a second backup of the same
             // address updates the same row instead of adding one.
-            Dictionary<string, string> Settings = new Dictionary<string, string> {
+            Dictionary<string, string> fields = new Dictionary<string, string> {
                         { "BackupUrl", pCloudUrl },
                         { "SourceUrl", info.FullName },
                         { "BackupWorkstation", Environment.MachineName },
@@ -143,7 +142,7 @@ namespace JALRATO.Cloud.Blob
                         { "CreationDateUtc", string.Format("{0:yyyy-MM-dd HH:mm:ss}", info.CreationTimeUtc) },
                         { "BackupDateUtc", string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.UtcNow) }
                     };
-            await log.UpdateFieldsAsync(rowKey, Settings);
+            await log.UpdateFieldsAsync(rowKey, fields);
 
         }
 
@@ -284,8 +283,7 @@ namespace JALRATO.Cloud.Blob
 
                     if (theItem.GetType() == typeof(CloudBlobDirectory))
                     {
-                        var t = (await ListVirtualDirectoryBlobsAsync((CloudBlobDirectory)theItem));
-                        blobList.AddRange(t);
+                        blobList.AddRange(await ListVirtualDirectoryBlobsAsync((CloudBlobDirectory)theItem));
                     }
                 }
             } while (continuationToken != null);
@@ -302,13 +300,13 @@ namespace JALRATO.Cloud.Blob
         /// <returns></returns>
         public async Task<string> GetBlobUrlAsync(string pUrl, string pContainerName)
         {
-            var c = await GetContainerAsync(pContainerName);
-            if (c != null)
+            var container = await GetContainerAsync(pContainerName);
+            if (container != null)
             {
-                pUrl = RemoveRootUrl(pUrl, c);
+                pUrl = RemoveRootUrl(pUrl, container);
                 // The container address has no trailing slash, so one is added between it and the
                 // relative name.
-                return c.Uri.ToString() + "/" + pUrl;
+                return container.Uri.ToString() + "/" + pUrl;
             }
             return pUrl;
         }
@@ -319,20 +317,20 @@ namespace JALRATO.Cloud.Blob
             // Parses the embedded resource and rebuilds the lookup on every call; the first entry
             // wins for a repeated extension.
             var data = XElement.Parse(CopyToAzure.Properties.Resources.FileContents);
-            var l = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var contentTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             foreach (var item in data.Elements())
             {
                 // Dots are removed from keys so ".pdf" in the resource matches the extension as
                 // returned without a dot.
-                var k = item.GetStringAttribute("key").Replace(".", string.Empty);
-                if (!l.ContainsKey(k))
+                var extension = item.GetStringAttribute("key").Replace(".", string.Empty);
+                if (!contentTypes.ContainsKey(extension))
                 {
-                    l.Add(k, item.GetStringAttribute("value"));
+                    contentTypes.Add(extension, item.GetStringAttribute("value"));
                 }
             }
             // Unknown extensions give an empty string, which callers treat as "leave the content
             // type unset".
-            return (l.GetValueByKey(pFileName.GetFileExtension(), string.Empty));
+            return (contentTypes.GetValueByKey(pFileName.GetFileExtension(), string.Empty));
         }
 
 
@@ -496,13 +494,13 @@ namespace JALRATO.Cloud.Blob
                 // throws when that blob does not exist.
                 var blob = Container.GetBlockBlobReference(pBlobName + ".zip");
                 await blob.FetchAttributesAsync();
-                var x = blob.Properties;
-                if (x != null)
+                var properties = blob.Properties;
+                if (properties != null)
                 {
-                    if (x.LastModified.HasValue)
+                    if (properties.LastModified.HasValue)
                     {
                         // Date and time of the last change, e.g. "20240131_142501".
-                        return string.Format("{0:yyyyMMdd_HHmmss}", x.LastModified.Value);
+                        return string.Format("{0:yyyyMMdd_HHmmss}", properties.LastModified.Value);
                     }
                 }
             }
@@ -701,8 +699,8 @@ namespace JALRATO.Cloud.Blob
             }
             if (string.IsNullOrEmpty(container)) return pOriginalUrl;
 
-            Storage Stor = new Storage(storAcc); // return with Blob Storage
-            CloudBlobContainer Container = await Stor.GetContainerAsync(container);
+            Storage storage = new Storage(storAcc); // return with Blob Storage
+            CloudBlobContainer Container = await storage.GetContainerAsync(container);
             if (Container != null)
             {
                 string theUrl = RemoveRootUrl(pOriginalUrl, Container);
@@ -712,14 +710,14 @@ namespace JALRATO.Cloud.Blob
                 CloudBlockBlob Source = Container.GetBlockBlobReference(theUrl);
                 if (await Source.ExistsAsync())
                 {
-                    var p = new SharedAccessBlobPolicy();
-                    p.SharedAccessExpiryTime = DateTime.UtcNow.AddHours(hours);
-                    p.Permissions = SharedAccessBlobPermissions.Read;
+                    var policy = new SharedAccessBlobPolicy();
+                    policy.SharedAccessExpiryTime = DateTime.UtcNow.AddHours(hours);
+                    policy.Permissions = SharedAccessBlobPermissions.Read;
 
                     // The signature begins with "?", so it can be appended directly to the blob
                     // address.
-                    string x = Source.GetSharedAccessSignature(p);
-                    return Source.Uri.ToString() + x;
+                    string signature = Source.GetSharedAccessSignature(policy);
+                    return Source.Uri.ToString() + signature;
                 }
             }
             return pOriginalUrl;
