@@ -102,9 +102,9 @@ namespace JALRATO.Cloud
         public static async Task<CloudStorageAccount> GetSysAccountAsync()
         {
             if (_sysAccount == null) {
-                BuiltInAccountInfo SysAccountInfo = await BuiltInAccountInfo.GetSysAccountAsync();
+                BuiltInAccountInfo sysAccountInfo = await BuiltInAccountInfo.GetSysAccountAsync();
                 string endpointDomain = EndPointDomain;
-                StorageCredentials cred = new StorageCredentials(SysAccountInfo.Name, SysAccountInfo.Key);
+                StorageCredentials cred = new StorageCredentials(sysAccountInfo.Name, sysAccountInfo.Key);
 
                 _sysAccount = new CloudStorageAccount(cred, endpointDomain, true);
             }

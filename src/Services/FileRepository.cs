@@ -168,13 +168,13 @@ namespace JALRATO.Services
         /// Logs the attempt and the result. A failure is logged and then rethrown, so callers still
         /// see it.
         /// </summary>
-        static void CreateDirectoryIfNotExists(string pDicrectory)
+        static void CreateDirectoryIfNotExists(string pDirectory)
         {
-            if (!Directory.Exists(pDicrectory)) {
+            if (!Directory.Exists(pDirectory)) {
                 try {
-                    AlertService.Alert("Attempt to create directory {0}", pDicrectory);
-                    Directory.CreateDirectory(pDicrectory);
-                    AlertService.Alert("Created folder {0}", pDicrectory);
+                    AlertService.Alert("Attempt to create directory {0}", pDirectory);
+                    Directory.CreateDirectory(pDirectory);
+                    AlertService.Alert("Created folder {0}", pDirectory);
                 } catch (Exception ex) { AlertService.ShowError(ex); throw; }                
             }                        
         }

@@ -15,11 +15,11 @@ namespace JALRATO.Cloud.Table
         CloudStorageAccount _account;
         CloudTable _table;
         string _tableName = "backupentry";
-        string _partitialKey = string.Empty;
+        string _partitionKey = string.Empty;
 
         public TableWriter(CloudStorageAccount account)
         {
-            _partitialKey = CopyToAzure.Settings.GetSettings().GetContainerName();
+            _partitionKey = CopyToAzure.Settings.GetSettings().GetContainerName();
             _account = account;
         }
 
@@ -45,10 +45,8 @@ namespace JALRATO.Cloud.Table
         /// </summary>
         public async Task UpdateFieldsAsync(string pRowKey, Dictionary<string, string> pdic)
         {
-            var partition = _partitialKey;
-            var key = pRowKey;
             var cloudTable = await this.GetCloudTableAsync();
-            var entity = new DynamicTableEntity(partition, key);
+            var entity = new DynamicTableEntity(_partitionKey, pRowKey);
             var properties = new Dictionary<string, EntityProperty>();
 
             foreach (var item in pdic)
