@@ -534,7 +534,7 @@ namespace JALRATO.Helper.Extension
         public static List<string> GetBoxedVariables(this string Original, Boolean CurlyBoxing = false)
         {
             string sRegEx = CurlyBoxing ? @"(?<=\{)[^\}]+" : @"(?<=\[)[^\]]+";
-            return Regex.Matches(Original, sRegEx).Cast<Match>().Select(_m => _m.Value).ToList() ?? new List<string>();
+            return Regex.Matches(Original, sRegEx).Cast<Match>().Select(_m => _m.Value).ToList();
         }
         /// <summary>
         /// Produces a seven-digit period with a zero between year and month. Example: March 2024
@@ -613,23 +613,19 @@ namespace JALRATO.Helper.Extension
                 }
                 return ReturnValue.Replace("_", " ");
             }
-            String pPropertyName1 = pPropertyName;
-			// Matches an uppercase letter preceded by a lowercase letter or digit, so each run of
-			// capitals starts a single word. Example: "OrderNo" gives "Order No".
-			System.Text.RegularExpressions.MatchCollection Matches = Regex.Matches(pPropertyName1, @"(?<=[^\s|_|A-Z])[A-Z]");
+            // Matches an uppercase letter preceded by a lowercase letter or digit, so each run of
+            // capitals starts a single word. Example: "OrderNo" gives "Order No".
+            MatchCollection Matches = Regex.Matches(pPropertyName, @"(?<=[^\s|_|A-Z])[A-Z]");
+            int LostChars = 0;
+            foreach (Match m in Matches)
             {
-                int LostChars = 0;
-                foreach (Match m in Matches)
-                {
-                    // Each inserted space shifts the later match positions by one. LostChars adds
-                    // m.Length, which is 1 for a single-letter match, to keep the indexes aligned.
-                    pPropertyName1 = pPropertyName1.Remove(m.Index + LostChars, m.Length);
-                    pPropertyName1 = pPropertyName1.Insert(m.Index + LostChars, " " + m.Value.ToUpper());
-                    LostChars += m.Length;
-                }
-                return pPropertyName1.Replace("_", " ");
-
+                // Each inserted space shifts the later match positions by one. LostChars adds
+                // m.Length, which is 1 for a single-letter match, to keep the indexes aligned.
+                pPropertyName = pPropertyName.Remove(m.Index + LostChars, m.Length);
+                pPropertyName = pPropertyName.Insert(m.Index + LostChars, " " + m.Value.ToUpper());
+                LostChars += m.Length;
             }
+            return pPropertyName.Replace("_", " ");
         }
         /// <summary>
         /// Turns PascalCase into UPPER_SNAKE_CASE. Input of three or more characters that is
