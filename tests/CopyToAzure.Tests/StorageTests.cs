@@ -104,7 +104,7 @@ namespace CopyToAzure.Tests
         }
 
         [Fact]
-        public async Task BrowseJobs_ListAndDescribeTheContainer()
+        public async Task Browse_ListsAndDescribesTheContainer()
         {
             await _storage.UploadBlockBlobAsync(_file, _container);
             await _storage.UploadBlockBlobAsync(_file, _container, "sub/deep/b.txt");
@@ -130,7 +130,7 @@ namespace CopyToAzure.Tests
         }
 
         [Fact]
-        public async Task DownloadJobs_FetchTheBlobInEachForm()
+        public async Task Downloads_FetchTheBlobInEachForm()
         {
             await _storage.UploadBlockBlobAsync(_file, _container, "help/de/a.txt");
             string url = Address("help/de/a.txt");
@@ -149,7 +149,7 @@ namespace CopyToAzure.Tests
         }
 
         [Fact]
-        public async Task DownloadJobs_GiveNothingForAMissingBlob()
+        public async Task Downloads_GiveNothingForAMissingBlob()
         {
             string folder = TestSettings.NewFolder();
             Assert.Equal(string.Empty, await _storage.DownloadBlockBlobFromJALRATOAsync("missing.txt", _container, FolderType.Backup));

@@ -10,7 +10,7 @@ namespace JALRATO.Helper.Extension
         {
             // The uint checksum widened to Int64 is never negative, so the Base36 input lies in 0
             // to 4294967295.
-            return Helper.Transform.Base36.NumberToBase36(Convert.ToInt64(JALRATO.Services.CRC32.ComputeChecksum(Services.Crypto.Hash(theText))));
+            return Helper.Transform.Base36.NumberToBase36(JALRATO.Services.CRC32.ComputeChecksum(Services.Crypto.Hash(theText)));
         }
 
         public static string HashTextToBase36(this string theText)
